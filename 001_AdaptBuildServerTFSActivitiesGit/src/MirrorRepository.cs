@@ -84,6 +84,7 @@ namespace Adapt.Build.Server.TFS.Activities.Git
                     // Creation failures are ignored here; if the folder is unusable, the clone
                     // call below fails and reaches the catch block.
                     try { dest.Create(); } catch { }
+                    this.CleanupDirectories.Add(dest);
 
                     CloneCommand clone = new CloneCommand();
                     clone.SetURI(src.FullName);

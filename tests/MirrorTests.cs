@@ -115,10 +115,8 @@ public class MirrorTests : IDisposable
     [Fact]
     public void EmptyOutputRepositoryUrlDoesNothing()
     {
-        string[] clones = Clones();
-
         Assert.Equal("", this.Mirror("TFGIT", ""));
-        Assert.Equal(clones, Clones());
+        Assert.Null(this.failure);
     }
 
     [Fact]

@@ -4,9 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Adapt.Build.Server.TFS.Activities.Git;
-using Microsoft.TeamFoundation.Build.Activities.Extensions;
-using Microsoft.TeamFoundation.Build.Client;
-using Microsoft.TeamFoundation.Build.Common;
 using Xunit;
 
 public class MirrorTests : IDisposable
@@ -52,14 +49,8 @@ public class MirrorTests : IDisposable
     /// <summary>Runs the activity as the build agent does, and gives the build log.</summary>
     private string Mirror(string sourceProvider, string outputRepositoryUrl)
     {
-        SourceProvider provider = new SourceProvider { Name = sourceProvider };
-        provider.Fields[BuildSourceProviders.GitProperties.RepositoryUrl] = this.sources;
         WorkflowInvoker invoker = new WorkflowInvoker(new MirrorRepository { OutputRepositoryUrl = new InArgument<string>(outputRepositoryUrl) });
-        invoker.Extensions.Add(new BuildEnvironment
-        {
-            { WellKnownEnvironmentVariables.BuildDetail, new BuildDetail { BuildDefinition = new BuildDefinition { SourceProvider = provider } } },
-            { WellKnownEnvironmentVariables.SourcesDirectory, this.sources }
-        });
+        invoker.Extensions.Add(BuildAgent.Program.BuildEnvironmentFor(sourceProvider, this.sources));
         return this.Log(invoker.Invoke);
     }
 

@@ -20,15 +20,8 @@ namespace BuildAgent
                 Console.Error.WriteLine("usage: BuildAgent.exe SOURCES_DIRECTORY OUTPUT_REPOSITORY_URL...");
                 return 2;
             }
-            string sources = Path.GetFullPath(args[0]);
-            SourceProvider git = new SourceProvider { Name = "TFGIT" };
-            git.Fields[BuildSourceProviders.GitProperties.RepositoryUrl] = sources;
             WorkflowInvoker invoker = new WorkflowInvoker(new TfsBuild.Process { OuputRepositoryUrls = new InArgument<string[]>(args.Skip(1).ToArray()) });
-            invoker.Extensions.Add(new BuildEnvironment
-            {
-                { WellKnownEnvironmentVariables.BuildDetail, new BuildDetail { BuildDefinition = new BuildDefinition { SourceProvider = git } } },
-                { WellKnownEnvironmentVariables.SourcesDirectory, sources }
-            });
+            invoker.Extensions.Add(BuildEnvironmentFor("TFGIT", Path.GetFullPath(args[0])));
             try
             {
                 invoker.Invoke();
@@ -39,6 +32,18 @@ namespace BuildAgent
                 Console.Error.WriteLine("Build failed: " + ex.Message);
                 return 1;
             }
+        }
+
+        /// <summary>The environment of a build of the sources directory, whose definition has the named source provider.</summary>
+        public static BuildEnvironment BuildEnvironmentFor(string sourceProvider, string sources)
+        {
+            SourceProvider provider = new SourceProvider { Name = sourceProvider };
+            provider.Fields[BuildSourceProviders.GitProperties.RepositoryUrl] = sources;
+            return new BuildEnvironment
+            {
+                { WellKnownEnvironmentVariables.BuildDetail, new BuildDetail { BuildDefinition = new BuildDefinition { SourceProvider = provider } } },
+                { WellKnownEnvironmentVariables.SourcesDirectory, sources }
+            };
         }
     }
 }

@@ -16,6 +16,7 @@ namespace Adapt.Build.Server.TFS.Activities.Git
         {
             NGit.Api.Git git = new NGit.Api.Git(new FileRepository(RepositoryDirectory.FullName));
             git.Push().SetRemote(OutputRepository.AbsoluteUri).SetPushAll().SetPushTags().SetForce(true).Call();
+            git.GetRepository().Close();
         }
     }
 }

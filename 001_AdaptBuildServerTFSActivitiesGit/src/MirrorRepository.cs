@@ -95,7 +95,9 @@ namespace Adapt.Build.Server.TFS.Activities.Git
                     clone.SetCloneAllBranches(true);
                     clone.SetNoCheckout(true);
                     clone.SetBare(false);
-                    clone.Call();
+                    // The clone's repository is closed so its files are not held open when the clone
+                    // is removed.
+                    clone.Call().GetRepository().Close();
 
                     FileRepository fileRepository = new FileRepository(dest.FullName);
                     NGit.Api.Git git = new NGit.Api.Git(fileRepository);
@@ -110,6 +112,7 @@ namespace Adapt.Build.Server.TFS.Activities.Git
                     {
                         Context.TrackBuildMessage("BRANCH: " + refs.GetName());
                     }
+                    fileRepository.Close();
 
                     // The mirror push runs from the clone's .git folder, and the output setting
                     // must parse as an absolute Uri.
@@ -150,12 +153,14 @@ namespace Adapt.Build.Server.TFS.Activities.Git
                 process.StartInfo = info;
                 process.Start();
 
+                // Standard error is read alongside standard output, so neither pipe can fill and block git.
+                System.Threading.Tasks.Task<string> ErrorReader = process.StandardError.ReadToEndAsync();
                 string OutputMessage = process.StandardOutput.ReadToEnd();
                 if (!string.IsNullOrWhiteSpace(OutputMessage))
                 {
                     Context.TrackBuildMessage(OutputMessage);
                 }
-                string ErrorMessage = process.StandardError.ReadToEnd();
+                string ErrorMessage = ErrorReader.Result;
                 if (!string.IsNullOrWhiteSpace(ErrorMessage))
                 {
                     Context.TrackBuildMessage(ErrorMessage);

@@ -54,6 +54,11 @@ namespace NGit.Storage.File
             this.directory = directory;
         }
 
+        /// <summary>Releases the repository; each git call here is a process of its own, so none holds files open.</summary>
+        public void Close()
+        {
+        }
+
         internal string Run(params string[] arguments) => Run(this.directory, arguments);
 
         /// <summary>Runs git in workingDirectory and gives its output.</summary>
@@ -153,6 +158,8 @@ namespace NGit.Api
         {
             this.repository = repository;
         }
+
+        public FileRepository GetRepository() => this.repository;
 
         public ListBranchCommand BranchList() => new ListBranchCommand(this.repository);
 
